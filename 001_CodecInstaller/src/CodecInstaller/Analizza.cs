@@ -3,7 +3,7 @@ using System.Text;
 using System.Collections.Generic;
 using System.Drawing;
 using BrinoNor.Utils;
-using BrinoNor.SharedStuff;
+using static BrinoNor.SharedStuff;
 using DirectShowLib;
 using System.Reflection;
 using System.Windows.Forms;
