@@ -605,7 +605,9 @@ namespace CodecInstaller {
 				} catch (Exception) {
 					// don't care.
 				} finally {
-					System.Runtime.InteropServices.Marshal.ReleaseComObject(baseFilter);
+					if (System.Runtime.InteropServices.Marshal.IsComObject(baseFilter)) {
+						System.Runtime.InteropServices.Marshal.ReleaseComObject(baseFilter);
+					}
 				}
 			}
 

@@ -327,7 +327,10 @@ namespace CodecInstaller
 					{
 						if (pBagObj != null)
 						{
-							Marshal.ReleaseComObject(pBagObj);
+							if (Marshal.IsComObject(pBagObj))
+							{
+								Marshal.ReleaseComObject(pBagObj);
+							}
 							pBagObj = null;
 						}
 					}
