@@ -1,4 +1,6 @@
+// Backups of a filter's registration data (for /saveFilter), and registered filter names.
 using System;
+using System.Xml;
 
 namespace CodecInstaller
 {
@@ -7,10 +9,21 @@ namespace CodecInstaller
 	/// </summary>
 	class Form_Merit
 	{
-		public static void CreateBackup(string file, FilterDescription desc) { }
+		public static void CreateBackup(string file, FilterDescription desc)
+		{
+			desc.ToXmlDocument().Save(file);
+		}
 
-		public static FilterDescription LoadBackup(string file) { return null; }
+		public static FilterDescription LoadBackup(string file)
+		{
+			XmlDocument doc = new XmlDocument();
+			doc.Load(file);
+			return FilterDescription.FromXmlDocument(doc);
+		}
 
-		public static string GetFilterName(Guid clsid) { return null; }
+		public static string GetFilterName(Guid clsid)
+		{
+			return new Codec(clsid).Descrizione;
+		}
 	}
 }
