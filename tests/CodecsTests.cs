@@ -86,7 +86,8 @@ namespace Tests
 			var texts = Dialogs.Run(() => typeof(dettagli).GetMethod("btnRimuovi_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(d, new object[] { null, null }), (f, t) =>
 			{
 				if (!(f is Form_RemoveFilter)) return DialogResult.Yes;
-				if (!cliccato) ((Button)f.Controls.Find("btnChangePriority", true)[0]).PerformClick();
+				// Clicked after this tick returns, so that the timer answers the boxes it shows.
+				if (!cliccato) f.BeginInvoke((MethodInvoker)((Button)f.Controls.Find("btnChangePriority", true)[0]).PerformClick);
 				cliccato = true;
 				return null;
 			});
