@@ -32,7 +32,7 @@ namespace BrinoNor
             {
                 try
                 {
-                    using (StringReader r = new StringReader(webClient.DownloadString("https://www.brinonor.com/versionchecker/checker2.php?app=" + Uri.EscapeDataString(this.application) + "&version=" + Uri.EscapeDataString(myVersion))))
+                    using (StringReader r = new StringReader(webClient.DownloadString(CodecInstaller.Properties.Settings.Default.versionCheckerUrl + "?app=" + Uri.EscapeDataString(this.application) + "&version=" + Uri.EscapeDataString(myVersion))))
                     {
                         // The reply is line-based. The first line is "OK" or an error, the second
                         // is the newest version and the third is an optional download URL.

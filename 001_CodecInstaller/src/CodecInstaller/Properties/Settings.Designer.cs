@@ -79,5 +79,16 @@ namespace CodecInstaller.Properties {
                 this["Opened"] = value;
             }
         }
+        
+        /// <summary>
+        ///   Address of the update-check service; the application's .config can point it elsewhere.
+        /// </summary>
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://www.brinonor.com/versionchecker/checker2.php")]
+        public string versionCheckerUrl {
+            get {
+                return ((string)(this["versionCheckerUrl"]));
+            }
+        }
     }
 }
