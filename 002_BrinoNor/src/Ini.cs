@@ -156,14 +156,12 @@ namespace BrinoNor
 			Sezione currentSection = null; 
 
 			while ((line = sw.ReadLine()) != null) {
-				// This check does not exclude the cases below: a short line such as "[a]" is
-				// copied here and then also handled as a header, so it can appear twice in the
-				// output.
-				if ((line.StartsWith("#")) || (line.Length < 3)) {
+				// Comments and blank lines, which the constructor skips, are copied as they are;
+				// every other line is handled once, as a header or a key.
+				if ((line.StartsWith("#")) || (line.Trim().Length == 0)) {
 					sb.Append(line);
 					sb.Append(newLine);
-				}
-				if ((line.StartsWith("[")) && (line.EndsWith("]"))) {
+				} else if ((line.StartsWith("[")) && (line.EndsWith("]"))) {
 					// It's a new section. 
 					scriviEntriesRimaste(currentSection, entriesScritte, sb);
 					entriesScritte = new ArrayList();
