@@ -23,6 +23,7 @@ codecinstaller)
 		for f in "$data"/filters/*.ax; do mono stubs/regsvr32/bin/Debug/net48/regsvr32.exe /s "$f"; done
 	fi
 	# The update check asks the stand-in server on this machine.
+	sed -i 's#<value>https\?://[^<]*checker[^<]*</value>#<value>http://127.0.0.1:8731/</value>#' "$out"/CodecInstaller.exe.config
 	mono stubs/versionchecker/bin/Debug/net48/versionchecker.exe 8731 >/dev/null &
 	server=$!
 	trap 'kill $server 2>/dev/null' EXIT
