@@ -9,6 +9,7 @@ namespace CodecInstaller
 	public class form_lista : Form
 	{
 		internal List<Codec> DriverV;
+		internal List<Codec> CodecDatabase;
 
 		public void caricaCodecDatabase() { }
 
