@@ -16,7 +16,8 @@ static class Program {
 		}
 		Console.WriteLine("TrID stand-in - file identifier (CodecInstaller stubs)");
 		if (file == null) { Console.WriteLine("Usage: TrID <file> [-r:N]"); return 1; }
-		string trd = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TrIDDefs.TRD");
+		// the program starts it as StartupPath + "\\TrID.exe": Mono keeps that backslash in the path
+		string trd = Path.Combine(Path.GetDirectoryName(typeof(Program).Assembly.Location.Replace('\\', '/')), "TrIDDefs.TRD");
 		if (!File.Exists(trd)) { Console.WriteLine("Error: definitions file not found: " + trd); return 1; }
 		if (!File.Exists(file)) { Console.WriteLine("Error: file not found: " + file); return 1; }
 		List<Def> defs = Load(trd);
