@@ -324,10 +324,11 @@ namespace CodecInstaller {
 				if (value != null) {
 					Type vType = value.GetType();
 					if (vType.IsArray) {
-						// explode goes onto the key name
+						// explode goes onto the key name; codecs (an ICodec array in TagLib 2.3) by their
+						// description, as the List<ICodec> branch below
 						object[] values = (object[]) value;
 						foreach (object singleValue in values) {
-							this.addToPnl(key, singleValue, pnl);
+							this.addToPnl(key, singleValue is TagLib.ICodec ? ((TagLib.ICodec) singleValue).Description : singleValue, pnl);
 						}
 					} else if (vType.IsGenericType) {
 						// only export List<*>
