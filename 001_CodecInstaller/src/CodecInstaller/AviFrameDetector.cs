@@ -121,6 +121,8 @@ namespace CodecInstaller
                         if (bytesRead < buffer.Length)
                             break;
                         OLDINDEX idx = ParseOLDINDEX(buffer);
+                        // only the video chunks (##db, ##dc) are frames: skip the audio and other streams' ones
+                        if ((idx.dwChunkId >> 16 & 0xFF) != 'd') { i--; continue; }
                         bool keyframe = ((idx.dwFlags & AVIIF_KEYFRAME) > 0) && idx.dwSize > 0;
 
                         if (keyframe)

@@ -20,7 +20,7 @@ namespace CodecInstaller
                 while (stream.Position < stream.Length)
                 {
                     GotoNextMpegMarker(stream, 0);
-                    stream.Read(headerBuffer, 0, 2);
+                    if (stream.Read(headerBuffer, 0, 2) < 2) break;    // no more pictures
                     bool isKeyframe = ((headerBuffer[1] & 0x38) >> 3) == 1;
                     keyframes.Add(isKeyframe);
                     if (callback != null) callback(isKeyframe);
