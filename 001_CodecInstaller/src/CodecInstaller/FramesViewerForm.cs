@@ -68,7 +68,6 @@ namespace CodecInstaller
             // 
             resources.ApplyResources(this.splitContainer1.Panel2, "splitContainer1.Panel2");
             this.splitContainer1.Panel2.Controls.Add(this.pictureBox1);
-            this.splitContainer1.Panel2.Controls.Add(this.panel1);
             // 
             // framesCtrl
             // 
@@ -129,6 +128,7 @@ namespace CodecInstaller
             resources.ApplyResources(this, "$this");
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.CancelButton = this.btnClose;
+            this.Controls.Add(this.panel1);
             this.Controls.Add(this.splitContainer1);
             this.Controls.Add(this.lblFramesCurrent);
             this.Controls.Add(this.lblFramesWindow);
@@ -410,7 +410,8 @@ namespace CodecInstaller
 
         /// <summary>
         /// Runs on the detection thread after the last frame. It draws the final partial batch
-        /// (fewer than 20 items), refreshes the visible-range label and hides the progress bar.
+        /// (fewer than 20 items), refreshes the visible-range label, hides the progress bar and shows
+        /// the preview panel again.
         /// </summary>
         private void detectionEnd(IAsyncResult asyncresult)
         {
@@ -424,6 +425,7 @@ namespace CodecInstaller
                         this.framesCtrl.Update();
                         this.updateLblWindow();
                         this.progressBar1.Visible = false;
+                        this.splitContainer1.Panel2Collapsed = false;
                     };
                     this.Invoke(updateMethod);
                 }
