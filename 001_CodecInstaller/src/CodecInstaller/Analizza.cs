@@ -606,7 +606,8 @@ namespace CodecInstaller {
 				} catch (Exception) {
 					// don't care.
 				} finally {
-					System.Runtime.InteropServices.Marshal.ReleaseComObject(baseFilter);
+					// A filter that is no COM object (the DirectShow stand-in's) has nothing to release.
+					try { System.Runtime.InteropServices.Marshal.ReleaseComObject(baseFilter); } catch (ArgumentException) { }
 				}
 			}
 
