@@ -99,6 +99,18 @@ namespace Tests
 		}
 
 		[Fact]
+		public void AviThatIsNoAviFallsBackToTagLib()
+		{
+			string wav = MediaFiles.Wav(), avi = Path.ChangeExtension(wav, ".avi");
+			File.Copy(wav, avi, true);
+			using (Analizza frm = Open(new MainForm(), avi))
+			{
+				Field<ListBox>(frm, "listPossibilities").SelectedIndex = 2;
+				Assert.Contains(" AudioSampleRate: 8000\r\n", ((PropertiesList) Panel(frm)).CreateReport());
+			}
+		}
+
+		[Fact]
 		public void PropertiesListShowsTagLibValues()
 		{
 			using (Analizza frm = Open(new MainForm(), MediaFiles.Mp3()))
