@@ -1,9 +1,11 @@
-// IniExample: opens the .ini file given on the command line, reads, sets and removes values
-// through BrinoNor.Ini, and prints what it reads and the file as it is then written.
 using System;
 using System.IO;
 using BrinoNor;
 
+/// <summary>
+/// Opens the .ini file given on the command line, reads, sets and removes values through
+/// BrinoNor.Ini, and prints what it reads and the file as it is then written.
+/// </summary>
 static class IniExample {
 	static void Main(string[] args) {
 		Ini ini = new Ini(args[0]);

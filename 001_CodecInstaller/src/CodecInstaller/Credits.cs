@@ -1,4 +1,3 @@
-// Credits: the about box (? menu), also shown while the main window closes.
 using System;
 using System.ComponentModel;
 using System.Drawing;

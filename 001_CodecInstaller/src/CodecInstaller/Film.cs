@@ -1,4 +1,3 @@
-// Film: the video's description (MainForm's Description button), read with TagLib.
 using System;
 using System.Drawing;
 using System.IO;

@@ -1,4 +1,3 @@
-// Form_Donationware: asks for a donation (MainForm's Load, on the 6th and 11th launch).
 using System;
 using System.Drawing;
 using System.Windows.Forms;

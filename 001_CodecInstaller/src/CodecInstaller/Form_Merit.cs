@@ -1,4 +1,3 @@
-// Backups of a filter's registration data (for /saveFilter), and registered filter names.
 using System;
 using System.Xml;
 

@@ -1,4 +1,3 @@
-// configurazione: the settings window (btnConfigura and the File menu).
 using System;
 using System.Collections.Generic;
 using System.Drawing;

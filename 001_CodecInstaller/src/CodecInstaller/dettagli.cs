@@ -1,4 +1,3 @@
-// A filter's details, with the way to lower its priority or unregister it (Form_RemoveFilter).
 using System;
 using System.Diagnostics;
 using System.Drawing;

@@ -1,4 +1,3 @@
-// The install window: the codec database's codecs with whether each is installed.
 using System;
 using System.Drawing;
 using System.Windows.Forms;

@@ -1,4 +1,3 @@
-// The installed-codecs window: the filters that detection finds, in four lists, and the codec database.
 using System;
 using System.Collections.Generic;
 using System.Drawing;

@@ -1,4 +1,3 @@
-// Form_Bug: the error report window (MainForm.SendBugReport, Analizza).
 using System;
 using System.Drawing;
 using System.Windows.Forms;

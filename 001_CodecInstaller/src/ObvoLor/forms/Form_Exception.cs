@@ -1,4 +1,3 @@
-// Form_Exception: the window of MainForm's handlers of unhandled exceptions.
 using System;
 using System.Drawing;
 using System.Windows.Forms;

@@ -1,4 +1,3 @@
-// PleaseWait: shown by MainForm.EnsureCodecsAreDetected while the codecs are detected.
 using System.Drawing;
 using System.Windows.Forms;
 

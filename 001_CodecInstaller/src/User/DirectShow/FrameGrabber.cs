@@ -1,5 +1,3 @@
-// FrameGrabber: frame rate, frame count and still images of a video file's first video stream,
-// taken through DirectShow Editing Services' media detector (DirectShowLib.DES.MediaDet).
 using System;
 using System.Drawing;
 using System.Drawing.Imaging;
@@ -9,6 +7,10 @@ using DirectShowLib.DES;
 
 namespace User.DirectShow
 {
+	/// <summary>
+	/// Frame rate, frame count and still images of a video file's first video stream, taken
+	/// through DirectShow Editing Services' media detector (DirectShowLib.DES.MediaDet).
+	/// </summary>
 	public class FrameGrabber
 	{
 		IMediaDet mediaDet;
