@@ -54,6 +54,18 @@ namespace Tests
 			typeof(MainForm).GetMethod("runApp", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { args });
 		}
 
+		/// <summary>
+		/// Runs action from a working folder without the tests' assemblies, as a user's start does:
+		/// the program starts regsvr32 there.
+		/// </summary>
+		static void AltraCartella(Action action)
+		{
+			string cwd = Environment.CurrentDirectory;
+			Environment.CurrentDirectory = Path.GetTempPath();
+			try { action(); }
+			finally { Environment.CurrentDirectory = cwd; }
+		}
+
 		static Codec Trova(form_lista fl, string nome)
 		{
 			return fl.DriverV.First(c => c.Descrizione == nome);
@@ -105,7 +117,7 @@ namespace Tests
 			Codec h264 = Trova(fl, "Sample H264 Video Decoder");
 			string file = h264.Percorso;
 			Form_RemoveFilter frm = new Form_RemoveFilter(h264);
-			var texts = Dialogs.Run(() => typeof(Form_RemoveFilter).GetMethod("btnUnregister_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(frm, new object[] { null, null }), DialogResult.Yes);
+			var texts = Dialogs.Run(() => AltraCartella(() => typeof(Form_RemoveFilter).GetMethod("btnUnregister_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(frm, new object[] { null, null })), DialogResult.Yes);
 			Assert.Equal(new[] { "'Sample H264 Video Decoder' is stored in the same file as 'Sample AAC Audio Decoder'. Unregistering it removes them too. Continue?" }, texts);
 			Assert.False(File.Exists(file));
 			Assert.Null(Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Classes\CLSID\{" + h264.GUID + "}"));
@@ -116,11 +128,13 @@ namespace Tests
 		public void UnregisterFilterModeSetsExitCodeWhenRegsvr32Fails()
 		{
 			string dir = Registra();
-			RunApp("/unregisterFilter", Path.Combine(dir, "divx.ax"));
+			Assert.Empty(Dialogs.Run(() => AltraCartella(() => RunApp("/unregisterFilter", Path.Combine(dir, "divx.ax")))));
 			Assert.Equal(0, Environment.ExitCode);
 			Assert.False(File.Exists(Path.Combine(dir, "divx.ax")));
+			Assert.DoesNotContain("Sample DivX Video Decoder", Rileva().DriverV.Select(c => c.Descrizione));
+			File.WriteAllText(Path.Combine(dir, "divx.ax"), "no filter here");
 			var texts = Dialogs.Run(() => RunApp("/unregisterFilter", Path.Combine(dir, "divx.ax")));
-			Assert.StartsWith("Failed to load the module", texts.Single());
+			Assert.StartsWith("Can't find DllUnregisterServer", texts.Single());
 			Assert.Equal(-1, Environment.ExitCode);
 			Environment.ExitCode = 0;
 		}

@@ -4,8 +4,6 @@ using System;
 using System.Runtime.InteropServices;
 using System.Runtime.InteropServices.ComTypes;
 
-[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("regsvr32")]
-
 namespace DirectShowLib
 {
 	public enum Merit

@@ -13,6 +13,8 @@
 // name, InprocServer32 the file's full path) and the DirectShow filter entry with its FilterData.
 // Exit codes as regsvr32's: 0 ok, 1 bad arguments, 3 the module failed to load (missing or unreadable),
 // 4 no entry point (not a filter declaration), 5 the register call failed. /s prints only errors, to stderr.
+// It compiles in DirectShowLib's FilterData.cs rather than loading DirectShowLib.dll, so that it runs
+// from wherever it is started (Mono looks for a started program's assemblies in the working folder).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -148,9 +150,15 @@ namespace Regsvr32
 		static Guid Part(string p)
 		{
 			if (p == "*") return Guid.Empty;
-			if (p.StartsWith("0x", StringComparison.OrdinalIgnoreCase)) return DsToString.FourCCGuid(Convert.ToInt32(p.Substring(2), 16));
-			if (p.Length == 4) return DsToString.FourCCGuid(BitConverter.ToInt32(Encoding.ASCII.GetBytes(p), 0));
+			if (p.StartsWith("0x", StringComparison.OrdinalIgnoreCase)) return FourCC(Convert.ToInt32(p.Substring(2), 16));
+			if (p.Length == 4) return FourCC(BitConverter.ToInt32(Encoding.ASCII.GetBytes(p), 0));
 			return Guid.Parse(p);
+		}
+
+		/// <summary>The GUID XXXXXXXX-0000-0010-8000-00AA00389B71 of a FourCC or a WAVE format tag.</summary>
+		static Guid FourCC(int data1)
+		{
+			return new Guid(data1, 0, 0x10, 0x80, 0, 0, 0xAA, 0, 0x38, 0x9B, 0x71);
 		}
 
 		/// <summary>Under Mono HKCR is not a view of HKLM\SOFTWARE\Classes, so class keys go under both.</summary>
