@@ -156,6 +156,17 @@ namespace Tests
 		}
 
 		[Fact]
+		public void ActivatingAListWithNothingSelectedDoesNothing()
+		{
+			Registra();
+			MainForm mf = new MainForm();
+			Rileva(mf.formLista);
+			MethodInfo attiva = typeof(ListView).GetMethod("OnItemActivate", BindingFlags.NonPublic | BindingFlags.Instance);
+			var liste = new[] { (ListView)((TabControl)mf.formLista.Controls[0]).TabPages[0].Controls[0], (ListView)new form_installa(mf).Controls[0] };
+			Assert.Empty(Dialogs.Run(() => { foreach (ListView l in liste) attiva.Invoke(l, new object[] { EventArgs.Empty }); }));
+		}
+
+		[Fact]
 		public void InstallWindowShowsWhichCodecsAreMissing()
 		{
 			Registra();

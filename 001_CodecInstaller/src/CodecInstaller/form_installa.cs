@@ -59,6 +59,8 @@ namespace CodecInstaller
 
 		private void lista_ItemActivate(object sender, EventArgs e)
 		{
+			// Mono raises ItemActivate on a double-click where no item is.
+			if (this.lista.SelectedItems.Count == 0) return;
 			Codec c = (Codec)this.lista.SelectedItems[0].Tag;
 			if (!c.IsInstalled)
 				Internet.OpenUrl(c.Percorso);

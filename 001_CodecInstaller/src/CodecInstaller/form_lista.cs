@@ -148,6 +148,8 @@ namespace CodecInstaller
 		/// </summary>
 		private void lista_ItemActivate(object sender, EventArgs e)
 		{
+			// Mono raises ItemActivate on a double-click where no item is.
+			if (((ListView)sender).SelectedItems.Count == 0) return;
 			using (dettagli frm = new dettagli((Codec)((ListView)sender).SelectedItems[0].Tag))
 			{
 				if (frm.ShowDialog(this) == DialogResult.OK)
