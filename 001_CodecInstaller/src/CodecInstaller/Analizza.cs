@@ -357,8 +357,8 @@ namespace CodecInstaller {
 		}
 
 		/// <summary>
-		/// Rows named IsEmpty or RiffInfo are skipped at any depth. Numeric zeros and empty strings
-		/// are dropped too, so an int 0 adds nothing while 44100 adds "44100".
+		/// Rows named IsEmpty or RiffInfo are skipped at any depth. Numeric zeros, NaN and empty
+		/// strings are dropped too, so an int 0 adds nothing while 44100 adds "44100".
 		/// </summary>
 		private void addToPnl(string key, object value, PropertiesList pnl) {
 			// some fixing
@@ -371,6 +371,8 @@ namespace CodecInstaller {
 			Type t = value.GetType();
 			foreach (Type nType in numericTypes) {
 				if (nType == t) {
+					if (value.Equals(double.NaN) || value.Equals(float.NaN))
+						return;
 					decimal valoreNumerico = Convert.ToDecimal(value);
 					if (valoreNumerico == 0)
 						return;
