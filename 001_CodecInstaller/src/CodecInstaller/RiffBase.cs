@@ -108,6 +108,8 @@ namespace CodecInstaller
                 do
                 {
                     int n = stream.ReadByte();
+                    if (n == -1)
+                        throw new EndOfStreamException();
                     if (n == 0)
                         continue;
 
@@ -169,6 +171,8 @@ namespace CodecInstaller
                 do
                 {
                     int n = stream.ReadByte();
+                    if (n == -1)
+                        throw new EndOfStreamException();
                     if (n == 0)
                         continue;
 
