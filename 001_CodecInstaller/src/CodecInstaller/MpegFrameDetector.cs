@@ -91,6 +91,8 @@ namespace CodecInstaller
                         else
                             mayBe = true;
                     }
+                    else
+                        mayBe = false;
                 }
             }
             while (!markerFound && searchBufferLength > 0);
