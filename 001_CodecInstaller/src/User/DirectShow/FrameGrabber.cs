@@ -71,9 +71,12 @@ namespace User.DirectShow
 
 		/// <summary>
 		/// The image of a frame (0 to FrameCount - 1); ArgumentOutOfRangeException for another index.
+		/// FrameCount gives the last frame, as FramesViewerForm moves an index one on at some rates.
 		/// </summary>
 		public Bitmap GetImage(int frame)
 		{
+			if (frame == frameCount)
+				frame--;
 			if (frame < 0 || frame >= frameCount || frameRate <= 0)
 			{
 				throw new ArgumentOutOfRangeException("frame", frame, "The file has " + frameCount + " frames.");
