@@ -1,5 +1,6 @@
-// Stand-in for the parsing done by DirectShow's AVI splitter and WAVE parser: the streams of a RIFF
-// AVI file (avih, strh, strf) or WAV file (fmt ) with their media types, frame size, rate and length.
+// Stand-in for the parsing done by DirectShow's AVI splitter, WAVE parser and MPEG-1 splitter: the
+// streams of a RIFF AVI file (avih, strh, strf) or WAV file (fmt ), or the video of an MPEG-1/2 program
+// or video stream, with their media types, frame size, rate and length.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -33,6 +34,7 @@ namespace DirectShowLib
 					string form = Id(r);
 					if (riff == "RIFF" && form == "AVI ") ReadAvi(r, streams);
 					else if (riff == "RIFF" && form == "WAVE") streams.Add(new StreamInfo { Major = MediaType.Audio, Sub = AudioSubtype(Chunk(r, "fmt ")) });
+					else if (riff.StartsWith("\0\0\u0001")) ReadMpeg(r.BaseStream, streams);
 					else return HR.VFW_E_UNSUPPORTED_STREAM;
 				}
 			}
@@ -70,6 +72,38 @@ namespace DirectShowLib
 				}
 				streams.Add(s);
 			}
+		}
+
+		static readonly Guid Mpeg1Video = new Guid("e436eb81-524f-11ce-9f53-0020af0ba770"), Mpeg2Video = new Guid("e06d8026-db46-11cf-b4d1-00805f6cbbea");
+		/// <summary>The frame rates of an MPEG sequence header's frame_rate_code (1 to 8).</summary>
+		static readonly double[] mpegRates = { 0, 24000 / 1001.0, 24, 25, 30000 / 1001.0, 30, 50, 60000 / 1001.0, 60 };
+
+		/// <summary>The video of an MPEG-1/2 stream: picture size and frame rate from its first sequence header
+		/// (00 00 01 B3), MPEG-2 when a sequence extension (00 00 01 B5) follows, and its length from the
+		/// count of picture start codes (00 00 01 00). None without a sequence header.</summary>
+		static void ReadMpeg(Stream s, List<StreamInfo> streams)
+		{
+			var video = new StreamInfo { Major = MediaType.Video, Sub = Mpeg1Video };
+			int code = -1, c, pictures = 0;
+			bool sequence = false;
+			s.Position = 0;
+			while ((c = s.ReadByte()) >= 0)
+			{
+				code = code << 8 | c;
+				if (code == 0x1B3 && !sequence)
+				{
+					byte[] h = new byte[4];
+					if (s.Read(h, 0, 4) < 4) break;
+					video.Width = h[0] << 4 | h[1] >> 4;
+					video.Height = (h[1] & 0xF) << 8 | h[2];
+					video.Rate = (h[3] & 0xF) < mpegRates.Length ? mpegRates[h[3] & 0xF] : 0;
+					sequence = true;
+				}
+				else if (code == 0x1B5) video.Sub = Mpeg2Video;
+				else if (code == 0x100) pictures++;
+			}
+			video.Seconds = video.Rate > 0 ? pictures / video.Rate : 0;
+			if (sequence) streams.Add(video);
 		}
 
 		/// <summary>The subtype of a WAVEFORMATEX: its format tag as a GUID, or WAVEFORMATEXTENSIBLE's SubFormat.</summary>
