@@ -26,10 +26,11 @@ namespace Tests
 		/// Opens the analysis window on file, as the main window does, and waits for the guesses;
 		/// the dialogs it shows are answered with OK.
 		/// </summary>
-		static Analizza Open(MainForm mf, string file)
+		static Analizza Open(MainForm mf, string file, List<string> shown = null)
 		{
 			Analizza frm = new Analizza(mf, file);
-			Dialogs.Run(() => { frm.Show(); Pump(() => Field<Control>(frm, "txtFilePath").Text.Length > 0); });
+			List<string> texts = Dialogs.Run(() => { frm.Show(); Pump(() => Field<Control>(frm, "txtFilePath").Text.Length > 0); });
+			if (shown != null) shown.AddRange(texts);
 			return frm;
 		}
 
@@ -113,13 +114,21 @@ namespace Tests
 		[Fact]
 		public void PropertiesListShowsTagLibValues()
 		{
-			using (Analizza frm = Open(new MainForm(), MediaFiles.Mp3()))
+			List<string> shown = new List<string>();
+			using (Analizza frm = Open(new MainForm(), MediaFiles.Mp3(), shown))
 			{
 				Assert.StartsWith("100.0% (.MP3) MP3 audio with ID3v2 tag", Guesses(frm)[0]);
 				string report = ((PropertiesList) Panel(frm)).CreateReport();
 				Assert.Contains(" Title: Test Song\r\n", report);
 				Assert.Contains(" AudioSampleRate: 44100\r\n", report);
+				// after the ReplayGain values, which TagLib gives as NaN
+				Assert.Contains(" Publisher: Test Label\r\n", report);
 			}
+			using (Analizza frm = Open(new MainForm(), MediaFiles.Wav(true), shown))
+			{
+				Assert.Contains(" Title: Tone\r\n", ((PropertiesList) Panel(frm)).CreateReport());
+			}
+			Assert.Empty(shown);    // no error window
 		}
 
 		[Fact]
@@ -162,28 +171,64 @@ namespace Tests
 		}
 
 		[Fact]
-		public void FramesViewerMarksKeyFrames()
+		public void FramesViewerMarksKeyFramesAndShowsTheLastOne()
 		{
 			foreach (string file in new[] { MediaFiles.Avi(), MediaFiles.Mpeg() })
 			{
 				using (Analizza frm = Open(new MainForm(), file))
 				{
 					bool[] items = null;
-					string current = null;
-					Dialogs.Run(Field<Button>(frm, "btnFrames").PerformClick, (f, t) =>
+					string current = null, range = null;
+					System.Drawing.Image last = null;
+					bool done = false;
+					var texts = Dialogs.Run(Field<Button>(frm, "btnFrames").PerformClick, (f, t) =>
 					{
 						if (!(f is FramesViewerForm)) return DialogResult.OK;
 						var ctrl = Field<FrameDetectorTester.FramesStructureControl>(f, "framesCtrl");
-						if (ctrl.Items.Count == 0 || Field<ProgressBar>(f, "progressBar1").Visible) return null;
+						if (done) return DialogResult.Cancel;
+						if (items != null || ctrl.Items.Count == 0 || Field<ProgressBar>(f, "progressBar1").Visible) return null;
 						items = ctrl.Items.ToArray();
 						ctrl.SelectedIndex = 10;
 						current = Field<Label>(f, "lblFramesCurrent").Text;
-						return DialogResult.Cancel;
+						range = Field<Label>(f, "lblFramesWindow").Text;
+						// at 25 fps the viewer asks the grabber for frame 30 of 30; after this tick, so
+						// that the timer answers a box it shows
+						f.BeginInvoke((MethodInvoker)delegate { ctrl.SelectedIndex = 29; last = Field<PictureBox>(f, "pictureBox1").Image; done = true; });
+						return null;
 					});
 					Assert.Equal(Enumerable.Range(0, 30).Select(i => i % 10 == 0), items);
-					// the AVI's frame rate comes from the frame grabber, which can't read an MPEG
-					Assert.Equal(file.EndsWith(".avi") ? "10 0:0:0.400" : "", current);
+					Assert.Equal("10 0:0:0.400", current);
+					Assert.StartsWith("Frames 0 - ", range);
+					Assert.Single(texts);    // the viewer itself: no error box
+					Assert.Equal(new System.Drawing.Size(320, 240), last.Size);
 				}
+			}
+		}
+
+		[Fact]
+		public void TruncatedAviIsReportedCorrupted()
+		{
+			string avi = Path.Combine(MediaFiles.Folder, "truncated.avi");
+			File.WriteAllBytes(avi, File.ReadAllBytes(MediaFiles.Avi()).Take(10000).ToArray());
+			using (Analizza frm = Open(new MainForm(), avi))
+			{
+				TreeNode root = null;
+				var texts = Dialogs.Run(Field<Button>(frm, "btnRiff").PerformClick, (f, t) =>
+				{
+					if (!(f is RiffViewerForm)) return DialogResult.OK;
+					root = Field<TreeView>(f, "tree").Nodes[0];
+					return DialogResult.Cancel;
+				});
+				Assert.Equal("Video corrupted", texts[0]);
+				Assert.StartsWith("AVI  16838|  hdrl 306|", string.Join("|", Flat(root)));
+				bool reported = false;
+				texts = Dialogs.Run(Field<Button>(frm, "btnFrames").PerformClick, (f, t) =>
+				{
+					if (f is FramesViewerForm) return reported ? DialogResult.Cancel : (DialogResult?)null;
+					reported |= t.StartsWith("An error occurred while trying to detect key frames");
+					return DialogResult.OK;
+				});
+				Assert.Equal(new[] { "Video corrupted", "An error occurred while trying to detect key frames" }, texts.Take(2));
 			}
 		}
 

@@ -55,14 +55,18 @@ namespace Tests
 				List("movi", Cat(movi)), Chunk("idx1", Cat(idx))));
 		}
 
-		public static string Wav()
+		/// <summary>
+		/// 8 kHz 16-bit mono; tagged, with a LIST INFO chunk naming its title.
+		/// </summary>
+		public static string Wav(bool tagged = false)
 		{
-			return Write("tone.wav", Chunk("RIFF", Ascii("WAVE"), Chunk("fmt ", Ints(1 | 1 << 16, 8000, 16000, 2 | 16 << 16)), Chunk("data", new byte[16000])));
+			byte[] info = tagged ? List("INFO", Chunk("INAM", Ascii("Tone\0"))) : new byte[0];
+			return Write(tagged ? "tagged.wav" : "tone.wav", Chunk("RIFF", Ascii("WAVE"), Chunk("fmt ", Ints(1 | 1 << 16, 8000, 16000, 2 | 16 << 16)), info, Chunk("data", new byte[16000])));
 		}
 
 		/// <summary>
 		/// An MPEG-1 program stream: one video packet with a 320x240 25 fps sequence, an I picture
-		/// every 10th, P pictures between.
+		/// every 10th, P pictures between, each slice holding the legal run 00 xx 00 01 00.
 		/// </summary>
 		public static string Mpeg(int pictures = 30)
 		{
@@ -71,7 +75,7 @@ namespace Tests
 			{
 				int type = i % 10 == 0 ? 1 : 2;
 				es.Add(new byte[] { 0, 0, 1, 0, (byte) (i >> 2), (byte) ((i & 3) << 6 | type << 3), 0x12, 0x34, 0, 0, 1, 1 });
-				es.Add(Enumerable.Repeat((byte) 0x55, 40).ToArray());
+				es.Add(Enumerable.Repeat((byte) 0x55, 40).Concat(new byte[] { 0, 0x12, 0, 1, 0, 0x55 }).ToArray());
 			}
 			byte[] video = Cat(es);
 			byte[] pack = { 0, 0, 1, 0xBA, 0x21, 0, 1, 0, 1, 0x80, 0x1B, 0x83 };
@@ -84,6 +88,7 @@ namespace Tests
 			using (TagLib.File f = TagLib.File.Create(path))
 			{
 				f.Tag.Title = "Test Song";
+				f.Tag.Publisher = "Test Label";
 				f.Save();
 			}
 			return path;
