@@ -105,6 +105,9 @@ namespace Tests
 				Settings.Default.Reload();
 				Assert.Equal("it", Settings.Default.Language);
 				Assert.Equal(7, Settings.Default.updateEvery);
+				// a saved language this machine has no culture for falls back on English
+				SharedStuff.Language = "xx-unknown";
+				Assert.Equal("en", new Translations().CurrentLanguage);
 			}
 			finally
 			{

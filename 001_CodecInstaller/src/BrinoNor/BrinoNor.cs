@@ -187,7 +187,7 @@ namespace BrinoNor
                 catch (ArgumentException)
                 {
                     // probably an unknown language, fall back on neutral culture
-                    ci = new CultureInfo("ivl");
+                    ci = CultureInfo.InvariantCulture;
                 }
                 // Walk up the culture chain (for example "de-AT", then "de") until a folder named
                 // after the culture exists next to the executable. The loop ends at the invariant
