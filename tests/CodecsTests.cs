@@ -110,6 +110,20 @@ namespace Tests
 		}
 
 		[Fact]
+		public void ChangePriorityLowersALegacyDwordMerit()
+		{
+			Guid clsid = Guid.NewGuid();
+			using (RegistryKey k = Registry.ClassesRoot.CreateSubKey(@"CLSID\{083863F1-70DE-11d0-BD40-00A0C911CE86}\Instance\{" + clsid + "}"))
+				k.SetValue("Merit", 0x600000, RegistryValueKind.DWord);
+			Codec legacy = new Codec(clsid);
+			Form_RemoveFilter frm = new Form_RemoveFilter(legacy);
+			Assert.True(frm.Controls.Find("btnChangePriority", true)[0].Enabled);
+			var texts = Dialogs.Run(() => typeof(Form_RemoveFilter).GetMethod("btnChangePriority_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(frm, new object[] { null, null }), DialogResult.Yes);
+			Assert.Equal("The filter's priority has been lowered.", texts.Last());
+			Assert.Equal(0x200000u, legacy.Merit);
+		}
+
+		[Fact]
 		public void UnregisterOfAFileSharedWithAnotherFilterAsksAndRemovesIt()
 		{
 			Registra();

@@ -139,8 +139,8 @@ namespace CodecInstaller
                     {
                         if (c == null) return null;
 
-                        string s = c.GetValue("Merit") as string;
-                        if (s != null) return uint.Parse(s);
+                        object s = c.GetValue("Merit");
+                        if (s != null) return s is int ? (uint)(int)s : uint.Parse(s.ToString());
                         else
                         {
                             byte[] b = c.GetValue("FilterData") as byte[];
@@ -169,7 +169,7 @@ namespace CodecInstaller
                         if (c == null) return;
 
 
-                        string s = c.GetValue("Merit") as string;
+                        object s = c.GetValue("Merit");
 
                         // Older Legacy Filters use a "Merit" type REG_DWORD in registry
                         if (s != null)
