@@ -250,6 +250,10 @@ namespace Tests
 					Field<Button>(frm, "btnRender").PerformClick();
 					Assert.Equal("Sample XviD Video Decoder", Field<FlowLayoutPanel>(frm, "flowLayoutPanel1").Controls.OfType<LinkLabel>().Single().Text);
 					Assert.Equal("Sample MP3 Audio Decoder", Field<FlowLayoutPanel>(frm, "flowLayoutPanel2").Controls.OfType<LinkLabel>().Single().Text);
+					// another file, not rendered: its report says so
+					Field<Control>(frm, "txtFilePath").Text = MediaFiles.Wav();
+					Dialogs.Run(Field<Button>(frm, "btnExport").PerformClick);
+					Assert.Contains("  Test not executed", Clipboard.GetText());
 				}
 			}
 			finally

@@ -68,6 +68,7 @@ namespace DirectShowLib
 			{
 				f.Name = name + " " + n.ToString("0000");
 			}
+			f.Graph = this;
 			filters.Add(f);
 		}
 	}

@@ -128,6 +128,7 @@ namespace DirectShowLib
 	{
 		internal readonly Guid Clsid;
 		internal string Name;
+		internal IFilterGraph Graph;
 		readonly IPin[] pins;
 
 		internal Filter(Guid clsid, string name, IEnumerable<PinData> pins)
@@ -138,7 +139,7 @@ namespace DirectShowLib
 		}
 
 		public int GetClassID(out Guid pClassID) { pClassID = Clsid; return HR.S_OK; }
-		public int QueryFilterInfo(out FilterInfo pInfo) { pInfo = new FilterInfo { achName = Name }; return HR.S_OK; }
+		public int QueryFilterInfo(out FilterInfo pInfo) { pInfo = new FilterInfo { achName = Name, pGraph = Graph }; return HR.S_OK; }
 		public int EnumPins(out IEnumPins ppEnum) { ppEnum = new PinEnum(pins); return HR.S_OK; }
 	}
 

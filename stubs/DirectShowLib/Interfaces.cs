@@ -44,6 +44,7 @@ namespace DirectShowLib
 	public struct FilterInfo
 	{
 		public string achName;
+		public IFilterGraph pGraph;
 	}
 
 	public interface IBaseFilter : IPersist
@@ -72,7 +73,9 @@ namespace DirectShowLib
 		int Next(int cMediaTypes, AMMediaType[] ppMediaTypes, IntPtr pcFetched);
 	}
 
-	public interface IGraphBuilder
+	public interface IFilterGraph { }
+
+	public interface IGraphBuilder : IFilterGraph
 	{
 		int EnumFilters(out IEnumFilters ppEnum);
 	}

@@ -74,6 +74,7 @@ namespace CodecInstaller {
 		private void txtFilePath_TextChanged(object sender, EventArgs e) {
 			this.listPossibilities.Items.Clear();
 			this.pulisciCtrls();
+			this.rendered = false;
 
 			this.listPossibilities.SelectedIndex = -1;
 			// The setter enables Export and Render, and is reset to null below for a missing path
@@ -326,7 +327,7 @@ namespace CodecInstaller {
 					if (vType.IsArray) {
 						// explode goes onto the key name; codecs (an ICodec array in TagLib 2.3) by their
 						// description, as the List<ICodec> branch below
-						object[] values = (object[]) value;
+						Array values = (Array) value;
 						foreach (object singleValue in values) {
 							this.addToPnl(key, singleValue is TagLib.ICodec ? ((TagLib.ICodec) singleValue).Description : singleValue, pnl);
 						}
@@ -562,6 +563,10 @@ namespace CodecInstaller {
 					baseFilter.QueryFilterInfo(out filterInfo);
 
 					name = filterInfo.achName;
+					// QueryFilterInfo hands a reference to the graph, released here
+					if (filterInfo.pGraph != null && System.Runtime.InteropServices.Marshal.IsComObject(filterInfo.pGraph)) {
+						System.Runtime.InteropServices.Marshal.ReleaseComObject(filterInfo.pGraph);
+					}
 
 					// The source filter carries the file path as its name and is not listed;
 					// continue still runs the finally, so it is released.
@@ -589,8 +594,12 @@ namespace CodecInstaller {
 							} else if (mediaType.majorType == MayorTypes.MEDIATYPE_Audio) {
 								hasAudio = true;
 							}
+							DsUtils.FreeAMMediaType(mediaType);
 						}
+						if (System.Runtime.InteropServices.Marshal.IsComObject(enumMediaTypes)) System.Runtime.InteropServices.Marshal.ReleaseComObject(enumMediaTypes);
+						if (System.Runtime.InteropServices.Marshal.IsComObject(pin)) System.Runtime.InteropServices.Marshal.ReleaseComObject(pin);
 					}
+					if (System.Runtime.InteropServices.Marshal.IsComObject(enumPins)) System.Runtime.InteropServices.Marshal.ReleaseComObject(enumPins);
 
 					Codec codec = new Codec(clsid);
 					codec.Descrizione = name;

@@ -44,6 +44,7 @@ namespace CodecInstaller{
             pro.WaitForExit();
 
             string output = pro.StandardOutput.ReadToEnd();
+            pro.Close();
             List<TrIDItem> items = new List<TrIDItem>();
             using(StringReader read = new StringReader(output)){
                 bool canParse = false;
