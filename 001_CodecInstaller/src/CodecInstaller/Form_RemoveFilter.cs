@@ -240,14 +240,17 @@ namespace CodecInstaller
 
                 try
                 {
-                    // When elevation is needed, CreateBackup fills a temp file and its quoted path
-                    // goes to the elevated instance with /saveFilter. Success is whatever
-                    // StartElevated reports.
+                    // When elevation is needed, CreateBackup fills a temp file with the filter data at
+                    // the lowered merit, and its quoted path goes to the elevated instance with
+                    // /saveFilter. Success is whatever StartElevated reports.
                     if (BrinoNor.Utils.VistaSecurity.IsElevationRequired())
                     {
                         // Elevation required to save backup
                         string tmp = Path.GetTempFileName();
-                        Form_Merit.CreateBackup(tmp, new FilterDescription(filter));
+                        FilterDescription lowered = new FilterDescription(filter);
+                        // the merit is bytes 4-7 of FilterData, little endian, as Codec.Merit writes it
+                        BitConverter.GetBytes(0x200000).CopyTo(lowered.filterData, 4);
+                        Form_Merit.CreateBackup(tmp, lowered);
                         string arguments = string.Format("/saveFilter \"{0}\"", tmp);
                         successOperation = BrinoNor.Utils.VistaSecurity.StartElevated(arguments);
                     }
@@ -370,25 +373,27 @@ namespace CodecInstaller
             string regsvr32Args = "/u /s \"" + (dllToUnregister ?? "").Replace("\"", "") + '\"';
             try
             {
-                System.Diagnostics.Process p = System.Diagnostics.Process.Start(regsvr32Path, regsvr32Args);
-                p.WaitForExit();
-                // Exit code 0 is the only success. Every other code throws and is reported by the
-                // catch below. The position of default does not affect matching.
-                switch (p.ExitCode)
+                using (System.Diagnostics.Process p = System.Diagnostics.Process.Start(regsvr32Path, regsvr32Args))
                 {
-                    default: throw new ApplicationException("Unrecognized RegSvr32 exit code: " + p.ExitCode);
-                    case 0:
-                        break;
-                    case 1:
-                        throw new ApplicationException("Bad arguments to RegSvr32");
-                    case 2:
-                        throw new ApplicationException(string.Format("OLE initilization failed for {0}", dllToUnregister));
-                    case 3:
-                        throw new ApplicationException(string.Format("Failed to load the module {0}, you may need to check for problems with dependencies.", dllToUnregister));
-                    case 4:
-                        throw new ApplicationException(string.Format("Can't find DllUnregisterServer entry point in the file {0}.", dllToUnregister));
-                    case 5:
-                        throw new ApplicationException(string.Format("The assembly {0} was loaded, but the call to DllRegisterServer failed.", dllToUnregister));
+                    p.WaitForExit();
+                    // Exit code 0 is the only success. Every other code throws and is reported by the
+                    // catch below. The position of default does not affect matching.
+                    switch (p.ExitCode)
+                    {
+                        default: throw new ApplicationException("Unrecognized RegSvr32 exit code: " + p.ExitCode);
+                        case 0:
+                            break;
+                        case 1:
+                            throw new ApplicationException("Bad arguments to RegSvr32");
+                        case 2:
+                            throw new ApplicationException(string.Format("OLE initilization failed for {0}", dllToUnregister));
+                        case 3:
+                            throw new ApplicationException(string.Format("Failed to load the module {0}, you may need to check for problems with dependencies.", dllToUnregister));
+                        case 4:
+                            throw new ApplicationException(string.Format("Can't find DllUnregisterServer entry point in the file {0}.", dllToUnregister));
+                        case 5:
+                            throw new ApplicationException(string.Format("The assembly {0} was loaded, but the call to DllRegisterServer failed.", dllToUnregister));
+                    }
                 }
             }
             catch (Exception ex)
