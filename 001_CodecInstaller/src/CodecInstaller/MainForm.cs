@@ -358,9 +358,15 @@ namespace CodecInstaller
 							}
 							return;
 
-						// "/unregisterFilter <path>" exits with code -1 when Regsvr32Unregister
-						// returns false.
+						// "/unregisterFilter <path>" exits with code -1 when the path is missing or
+						// Regsvr32Unregister returns false.
 						case "/unregisterFilter":
+							if(args.Length < 2)
+							{
+								MessageBox.Show("parameters missing");
+								Environment.ExitCode = -1;
+								return;
+							}
 							string regAssembly = args[1];
 							if(!Form_RemoveFilter.Regsvr32Unregister(regAssembly))
 								Environment.ExitCode = -1;
@@ -696,7 +702,7 @@ namespace CodecInstaller
 			}
 			else if(File.Exists(this.fileVideo))
 			{
-				this.btnEseguiVideo.Enabled = true;
+				this.btnEseguiVideo.Enabled = this.btnDescrizioneVideo.Enabled = true;
 				this.linkLabel1.Visible = false;
 				this.apriFormAnalizzaOnShown = true;
 			}
