@@ -307,8 +307,7 @@ namespace CodecInstaller
 								codecInstallati.Add(codec);
 							}
 						}
-						// Ends this moniker here after a successful add; the releases after the
-						// try run only when an ignored exception falls through.
+						// Ends this moniker here after a successful add; the finally releases it.
 						continue;
 					}
 					catch (COMException)
@@ -333,22 +332,22 @@ namespace CodecInstaller
 							}
 							pBagObj = null;
 						}
-					}
-					// The bag and moniker are released only when an exception reached the catch
-					// blocks above; a continue from inside the try skips these lines.
-					try
-					{
-						if (pBagCat != null)
+						// The bag and moniker are released here, so a continue from inside the try
+						// releases them too.
+						try
 						{
-							Marshal.ReleaseComObject(pBagCat);
+							if (pBagCat != null)
+							{
+								Marshal.ReleaseComObject(pBagCat);
+							}
+							if (pMoniker[i] != null)
+							{
+								Marshal.ReleaseComObject(pMoniker[i]);
+							}
 						}
-						if (pMoniker[i] != null)
+						catch
 						{
-							Marshal.ReleaseComObject(pMoniker[i]);
 						}
-					}
-					catch
-					{
 					}
 				}
 			}
