@@ -160,6 +160,7 @@ namespace CodecInstaller
         string file;
         string treatAs;
         User.DirectShow.FrameGrabber fg;
+        bool detectionFailed;
         string lblFramesWindowTextFormat;
 
         public FramesViewerForm(string file, string treatAs)
@@ -247,6 +248,7 @@ namespace CodecInstaller
                         default:
                             break;
                     }
+                    img.Dispose();
                 }
             }
         }
@@ -298,8 +300,10 @@ namespace CodecInstaller
                 try
                 {
                     // Only ArgumentException is handled. On it, btnExtract keeps its previous
-                    // state.
+                    // state. The previous preview is disposed once replaced.
+                    Image previous = this.pictureBox1.Image;
                     this.pictureBox1.Image = fg.GetImage(index);
+                    if (previous != null) previous.Dispose();
                 }
                 catch (ArgumentException)
                 {
@@ -365,7 +369,7 @@ namespace CodecInstaller
                     }
                     splitContainer1.Panel2Collapsed = true;
 
-                    if (updateMethod == null) updateMethod = delegate { MpegFrameDetector.DetectKeyFrames(file, new FrameDetected(this.frameDetected)); };
+                    if (updateMethod == null) updateMethod = delegate { this.detectionFailed = MpegFrameDetector.DetectKeyFrames(file, new FrameDetected(this.frameDetected)) == null; };
                     // Detection runs on a thread-pool thread. detectionEnd is called on that
                     // thread when it finishes.
                     updateMethod.BeginInvoke(detectionEnd, null);
@@ -378,13 +382,14 @@ namespace CodecInstaller
         }
 
         /// <summary>
-        /// Called from the detection thread for each frame found. Items is appended there, and only
-        /// the repaint is marshalled to the UI thread.
+        /// Called from the detection thread for each frame found. Items is appended there under its
+        /// lock, which the control's painting takes too, and only the repaint is marshalled to the
+        /// UI thread.
         /// </summary>
         private void frameDetected(bool isKey)
         {
             MethodInvoker updateMethod = null;
-            this.framesCtrl.Items.Add(isKey);
+            lock (this.framesCtrl.Items) this.framesCtrl.Items.Add(isKey);
 
             // Repaints in batches of 20 to limit cross-thread calls. Skipped once the form is
             // closing or has no handle, because Invoke would fail.
@@ -395,7 +400,7 @@ namespace CodecInstaller
                     if (updateMethod == null) updateMethod = delegate
                     {
                         this.framesCtrl.Update();
-                        this.progressBar1.Value += 20;
+                        this.progressBar1.Value = Math.Min(this.progressBar1.Value + 20, this.progressBar1.Maximum);
                     };
                     // Invoke is synchronous, so detection waits until the UI thread has repainted.
                     this.Invoke(updateMethod);
@@ -410,8 +415,8 @@ namespace CodecInstaller
 
         /// <summary>
         /// Runs on the detection thread after the last frame. It draws the final partial batch
-        /// (fewer than 20 items), refreshes the visible-range label, hides the progress bar and shows
-        /// the preview panel again.
+        /// (fewer than 20 items), refreshes the visible-range label, hides the progress bar, shows
+        /// the preview panel again and tells when the detection failed part way.
         /// </summary>
         private void detectionEnd(IAsyncResult asyncresult)
         {
@@ -426,6 +431,7 @@ namespace CodecInstaller
                         this.updateLblWindow();
                         this.progressBar1.Visible = false;
                         this.splitContainer1.Panel2Collapsed = false;
+                        if (this.detectionFailed) MessageBox.Show("An error occurred while trying to detect key frames");
                     };
                     this.Invoke(updateMethod);
                 }

@@ -26,7 +26,7 @@ namespace CodecInstaller
                     if (callback != null) callback(isKeyframe);
                 }
             }
-            catch { }
+            catch { return null; }    // detection failed, as AviFrameDetector's null
             finally
             {
                 if (stream != null) stream.Close();
@@ -173,7 +173,8 @@ namespace CodecInstaller
                     }
                     else
                     {
-                        matchIndex = 0;
+                        // a zero can start the next start code
+                        matchIndex = searchBuffer[i] == 0 ? 1 : 0;
                     }
                 }
             } while (matchIndex < 4 && searchBufferLength > 0);

@@ -7,8 +7,8 @@ namespace FrameDetectorTester
 {
 	/// <summary>
 	/// Draws one cell of ItemSize per frame, row after row, key frames (true in Items) red, the selected one framed in blue; a
-	/// click selects a frame, the scroll bar moves by rows. Items may grow from another thread:
-	/// Update() shows what has been added so far.
+	/// click selects a frame, the scroll bar moves by rows. Items may grow from another thread,
+	/// under a lock on Items that painting takes too: Update() shows what has been added so far.
 	/// </summary>
 	public class FramesStructureControl : UserControl
 	{
@@ -81,6 +81,7 @@ namespace FrameDetectorTester
 		{
 			base.OnPaint(e);
 			int last = this.LastVisibleIndex;
+			lock (this.Items)
 			for (int i = this.FirstVisibleIndex; i <= last && i < this.Items.Count; i++)
 			{
 				int cella = i - this.FirstVisibleIndex;
