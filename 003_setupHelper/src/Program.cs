@@ -21,7 +21,7 @@ namespace setupHelper
 					switch(args[0]) {
 					case "-ngen":
 						// The optional third argument must parse as a boolean ("true"/"false");
-						// other text throws and is reported by the catch below.
+						// other text throws and is reported by the catch below, with exit code -1.
 						ngen( Path.GetFileNameWithoutExtension(args[1]), args[1], (args.Length > 2 ? Convert.ToBoolean(args[2]) : false) );
 						break;
 
@@ -48,6 +48,7 @@ namespace setupHelper
 				}
 				catch(Exception ex) {
 					Console.WriteLine(ex.ToString());
+					Environment.ExitCode = -1;
 				}
 			}
 			else {
