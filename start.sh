@@ -13,7 +13,7 @@ gui=()
 if [ -z "${DISPLAY:-}" ]; then gui=(xvfb-run -a -s "-screen 0 1280x1024x24"); fi
 case $prog in
 codecinstaller)
-	out=$root/001_CodecInstaller/bin/Debug/net48
+	out=$root/CodecInstaller/bin/Debug/net48
 	bash "$root"/stubs/place.sh "$out"
 	# A registry of this program's own, with the sample filters registered on the first start.
 	data=${CODECINSTALLER_HOME:-$HOME/.codecinstaller}
@@ -30,10 +30,10 @@ codecinstaller)
 	"${gui[@]}" mono "$out"/CodecInstaller.exe "$@"
 	;;
 setuphelper)
-	"${gui[@]}" mono "$root"/003_setupHelper/bin/Debug/net48/setupHelper.exe "$@"
+	"${gui[@]}" mono "$root"/setupHelper/bin/Debug/net48/setupHelper.exe "$@"
 	;;
 ini-example)
-	mono "$root"/002_BrinoNor/example/bin/Debug/net48/IniExample.exe "$@"
+	mono "$root"/BrinoNor/example/bin/Debug/net48/IniExample.exe "$@"
 	;;
 *)
 	echo "usage: $0 codecinstaller|setuphelper|ini-example [args...]" >&2

@@ -24,7 +24,7 @@ namespace Tests
 
 		static Process Helper(string args, string home = null)
 		{
-			return Start(Path.GetFullPath(Path.Combine(dir, "../../../../003_setupHelper/bin/Debug/net48/setupHelper.exe")), args, home);
+			return Start(Path.GetFullPath(Path.Combine(dir, "../../../../setupHelper/bin/Debug/net48/setupHelper.exe")), args, home);
 		}
 
 		static void Answer(string key)
