@@ -424,7 +424,6 @@ namespace CodecInstaller
         /// </summary>
         private void detectAllCodecsAsynch()
         {
-            MethodInvoker show = null;
             de.MinimumFilterMerit = 0;
             Exception exception = null;
             try
@@ -462,9 +461,8 @@ namespace CodecInstaller
             gc();
             if (exception != null)
             {
-                if (show == null) show = delegate { MainForm.SendBugReport(exception, this); };
                 // BeginInvoke shows the report on the UI thread without blocking this method.
-                this.BeginInvoke(show);
+                this.BeginInvoke((MethodInvoker)delegate { MainForm.SendBugReport(exception, this); });
             }
             this.codecRilevati = true;
         }

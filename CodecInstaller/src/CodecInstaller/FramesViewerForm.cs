@@ -321,8 +321,6 @@ namespace CodecInstaller
 
         private void FramesViewerForm_Shown(object sender, EventArgs e)
         {
-            MethodInvoker updateMethod = null;
-
             if (this.frameRate == 0)
             {
                 MessageBox.Show("The detected framerate is 0fps: frames preview won't be available.");
@@ -369,7 +367,7 @@ namespace CodecInstaller
                     }
                     splitContainer1.Panel2Collapsed = true;
 
-                    if (updateMethod == null) updateMethod = delegate { this.detectionFailed = MpegFrameDetector.DetectKeyFrames(file, new FrameDetected(this.frameDetected)) == null; };
+                    MethodInvoker updateMethod = delegate { this.detectionFailed = MpegFrameDetector.DetectKeyFrames(file, new FrameDetected(this.frameDetected)) == null; };
                     // Detection runs on a thread-pool thread. detectionEnd is called on that
                     // thread when it finishes.
                     updateMethod.BeginInvoke(detectionEnd, null);
@@ -388,7 +386,6 @@ namespace CodecInstaller
         /// </summary>
         private void frameDetected(bool isKey)
         {
-            MethodInvoker updateMethod = null;
             lock (this.framesCtrl.Items) this.framesCtrl.Items.Add(isKey);
 
             // Repaints in batches of 20 to limit cross-thread calls. Skipped once the form is
@@ -397,13 +394,12 @@ namespace CodecInstaller
             {
                 try
                 {
-                    if (updateMethod == null) updateMethod = delegate
+                    // Invoke is synchronous, so detection waits until the UI thread has repainted.
+                    this.Invoke((MethodInvoker)delegate
                     {
                         this.framesCtrl.Update();
                         this.progressBar1.Value = Math.Min(this.progressBar1.Value + 20, this.progressBar1.Maximum);
-                    };
-                    // Invoke is synchronous, so detection waits until the UI thread has repainted.
-                    this.Invoke(updateMethod);
+                    });
                 }
                 catch (InvalidOperationException)
                 {
@@ -420,20 +416,18 @@ namespace CodecInstaller
         /// </summary>
         private void detectionEnd(IAsyncResult asyncresult)
         {
-            MethodInvoker updateMethod = null;
             if (this.IsHandleCreated && !this.IsDisposed && !this.Disposing)
             {
                 try
                 {
-                    if (updateMethod == null) updateMethod = delegate
+                    this.Invoke((MethodInvoker)delegate
                     {
                         this.framesCtrl.Update();
                         this.updateLblWindow();
                         this.progressBar1.Visible = false;
                         this.splitContainer1.Panel2Collapsed = false;
                         if (this.detectionFailed) MessageBox.Show("An error occurred while trying to detect key frames");
-                    };
-                    this.Invoke(updateMethod);
+                    });
                 }
                 catch (InvalidOperationException)
                 {
