@@ -68,18 +68,12 @@ namespace CodecInstaller
 
 			InitializeComponent();
 			this.Icon = MainIcon;
-			Bitmap temp = RisorseEmbedded.OttieniBitmapEmbedded("CodecInstaller.images.lente.png");
-			this.btnCodecinstallati.Image = temp;
-			temp = RisorseEmbedded.OttieniBitmapEmbedded("CodecInstaller.images.analizza.png");
-			this.btnAnalizzavideo.Image = temp;
-			temp = RisorseEmbedded.OttieniBitmapEmbedded("CodecInstaller.images.info.png");
-			this.btnDescrizioneVideo.Image = temp;
-			temp = RisorseEmbedded.OttieniBitmapEmbedded("CodecInstaller.images.play.png");
-			this.btnEseguiVideo.Image = temp;
-			temp = RisorseEmbedded.OttieniBitmapEmbedded("CodecInstaller.images.configure.png");
-			this.btnConfigura.Image = temp;
-			temp = RisorseEmbedded.OttieniBitmapEmbedded("CodecInstaller.images.install.png");
-			this.btnInstalla.Image = temp;
+			this.btnCodecinstallati.Image = RisorseEmbedded.OttieniBitmapEmbedded("CodecInstaller.images.lente.png");
+			this.btnAnalizzavideo.Image = RisorseEmbedded.OttieniBitmapEmbedded("CodecInstaller.images.analizza.png");
+			this.btnDescrizioneVideo.Image = RisorseEmbedded.OttieniBitmapEmbedded("CodecInstaller.images.info.png");
+			this.btnEseguiVideo.Image = RisorseEmbedded.OttieniBitmapEmbedded("CodecInstaller.images.play.png");
+			this.btnConfigura.Image = RisorseEmbedded.OttieniBitmapEmbedded("CodecInstaller.images.configure.png");
+			this.btnInstalla.Image = RisorseEmbedded.OttieniBitmapEmbedded("CodecInstaller.images.install.png");
 		}
 
 		/// <summary>
