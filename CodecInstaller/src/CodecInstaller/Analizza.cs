@@ -43,7 +43,7 @@ namespace CodecInstaller {
 				this.workingFile = value;
 				this.btnExport.Enabled =
 					this.btnRender.Enabled =
-					!(this.workingFile == null);
+					this.workingFile != null;
 			}
 		}
 
@@ -606,7 +606,7 @@ namespace CodecInstaller {
 
 					// Filters with both types go into both lists; filters with neither go into the
 					// video list.
-					if (hasAudio && hasVideo != false) {
+					if (hasAudio && hasVideo) {
 						audioCodecs.Add(codec);
 						videoCodecs.Add(codec);
 					} else if (hasAudio) {

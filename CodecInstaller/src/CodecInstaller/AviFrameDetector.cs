@@ -40,14 +40,14 @@ namespace CodecInstaller
         {
             fixed (byte* ptr = &buffer[0])
             {
-                return (AVIMAINHEADER)(*(AVIMAINHEADER*)ptr);
+                return *(AVIMAINHEADER*)ptr;
             }
         }
         static private unsafe OLDINDEX ParseOLDINDEX(byte[] buffer)
         {
             fixed (byte* ptr = &buffer[0])
             {
-                return (OLDINDEX)(*(OLDINDEX*)ptr);
+                return *(OLDINDEX*)ptr;
             }
         }
 
@@ -104,7 +104,7 @@ namespace CodecInstaller
                     stream.Position = idx1.StreamPosition + 8;
 
                     int entrySize = Marshal.SizeOf(typeof(OLDINDEX));
-                    long indexBytes = Math.Min((long)Math.Max(idx1.Size, 0), Math.Max(stream.Length - stream.Position, 0));
+                    long indexBytes = Math.Min(Math.Max(idx1.Size, 0), Math.Max(stream.Length - stream.Position, 0));
                     long indexEntries = indexBytes / entrySize;
                     if (frames > indexEntries)
                         frames = (int)indexEntries;

@@ -146,7 +146,7 @@ namespace CodecInstaller
 			}
 			// The type array holds major/subtype pairs, so the pair count is half its length; for
 			// the 'o' group 14 entries give 7 pairs, and Guid.Empty leaves the subtype open.
-			num = pMapper.EnumMatchingFilters(out IEnumMoniker pEnum, 0, false, (Merit)minimumFilterMerit, inputPinRequired, +guide.Length / 2, guide, null, null,
+			num = pMapper.EnumMatchingFilters(out IEnumMoniker pEnum, 0, false, (Merit)minimumFilterMerit, inputPinRequired, guide.Length / 2, guide, null, null,
 				false, outputPinRequired, 0, null, null, null);
 			var errors = new List<string>();
 			IMoniker[] pMoniker = new IMoniker[1];
