@@ -129,12 +129,12 @@ namespace setupHelper
 
 		static void deleteConfig(string company, string appFileName)
 		{
-			string[] uibuilderData;
+			string[] configFolders;
 
 			try {
 				// Matches folders under LocalApplicationData\company whose names start with
 				// appFileName. A missing company folder throws, giving exit code -1.
-				uibuilderData = Directory.GetDirectories(System.Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + Path.DirectorySeparatorChar + company,
+				configFolders = Directory.GetDirectories(System.Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + Path.DirectorySeparatorChar + company,
 				                                         appFileName + '*');
 			}
 			catch(Exception exception) {
@@ -143,7 +143,7 @@ namespace setupHelper
 				return;
 			}
 
-			foreach(string dir in uibuilderData) {
+			foreach(string dir in configFolders) {
 				try {
 					// Failures are ignored so the remaining folders are still tried.
 					Directory.Delete(dir, true);

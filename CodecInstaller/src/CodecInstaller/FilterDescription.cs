@@ -28,19 +28,19 @@ namespace CodecInstaller
         public XmlDocument ToXmlDocument()
         {
             XmlDocument document = new XmlDocument();
-            XmlNode node = document.AppendChild(document.CreateElement("filters"));
+            XmlNode filters = document.AppendChild(document.CreateElement("filters"));
             // Only one filter element is written, although the root element is plural.
-            XmlNode node2 = node.AppendChild(document.CreateElement("filter"));
-            XmlElement newChild = document.CreateElement("name");
-            newChild.AppendChild(document.CreateTextNode(this.name));
-            node2.AppendChild(newChild);
-            newChild = document.CreateElement("guid");
-            newChild.AppendChild(document.CreateTextNode(this.filterGuid.ToString()));
-            node2.AppendChild(newChild);
-            newChild = document.CreateElement("data");
+            XmlNode filter = filters.AppendChild(document.CreateElement("filter"));
+            XmlElement element = document.CreateElement("name");
+            element.AppendChild(document.CreateTextNode(this.name));
+            filter.AppendChild(element);
+            element = document.CreateElement("guid");
+            element.AppendChild(document.CreateTextNode(this.filterGuid.ToString()));
+            filter.AppendChild(element);
+            element = document.CreateElement("data");
             // Binary registration data is stored as Base64 text. A null filterData throws here.
-            newChild.AppendChild(document.CreateTextNode(Convert.ToBase64String(this.filterData)));
-            node2.AppendChild(newChild);
+            element.AppendChild(document.CreateTextNode(Convert.ToBase64String(this.filterData)));
+            filter.AppendChild(element);
             // Normalize merges adjacent text nodes, so each value is read back as a single text()
             // node.
             document.Normalize();
@@ -52,11 +52,11 @@ namespace CodecInstaller
             // Reads only the first filter element. A missing element or an empty text node makes
             // SelectSingleNode return null, and the Value access then throws.
             string name = doc.SelectSingleNode("/filters/filter/name/text()").Value;
-            string g = doc.SelectSingleNode("/filters/filter/guid/text()").Value;
-            string input = doc.SelectSingleNode("/filters/filter/data/text()").Value;
+            string guid = doc.SelectSingleNode("/filters/filter/guid/text()").Value;
+            string data = doc.SelectSingleNode("/filters/filter/data/text()").Value;
             // The GUID text must be in a format the Guid constructor accepts, as produced by
             // Guid.ToString().
-            return new FilterDescription(new Guid(g), name, Convert.FromBase64String(input));
+            return new FilterDescription(new Guid(guid), name, Convert.FromBase64String(data));
         }
     }
 }
