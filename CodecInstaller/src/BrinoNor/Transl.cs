@@ -23,13 +23,13 @@ namespace BrinoNor
 
         void inizializza()
         {
-            string s1, s2;
+            string linguaSalvata, lingua;
             try
             {
-                s1 = CodecInstaller.Properties.Settings.Default.Language;
+                linguaSalvata = CodecInstaller.Properties.Settings.Default.Language;
                 // An empty saved value means no choice yet, so the system language is used; any
                 // other unsupported value falls back to English.
-                switch (s2 = s1)
+                switch (lingua = linguaSalvata)
                 {
                     case "ca":
                     case "en":
@@ -45,8 +45,8 @@ namespace BrinoNor
                     case "tr":
                         break;
                     case "":
-                        s2 = CultureInfo.CurrentCulture.TwoLetterISOLanguageName;
-                        switch (s2)
+                        lingua = CultureInfo.CurrentCulture.TwoLetterISOLanguageName;
+                        switch (lingua)
                         {
                             case "ca":
                             case "en":
@@ -62,27 +62,27 @@ namespace BrinoNor
                             case "tr":
                                 break;
                             default:
-                                s2 = "en";
+                                lingua = "en";
                                 break;
                         }
                         break;
                     default:
-                        s2 = "en";
+                        lingua = "en";
                         break;
                 }
                 // Only a changed value is written back, so a valid saved choice is not saved
                 // again; a failed save is ignored and the chosen language is still used.
-                if (s2 != s1)
+                if (lingua != linguaSalvata)
                 {
                     // Azzera la selezione sbagliata e aggiorna la configurazione
                     try
                     {
-                        CodecInstaller.Properties.Settings.Default.Language = s2;
+                        CodecInstaller.Properties.Settings.Default.Language = lingua;
                         CodecInstaller.Properties.Settings.Default.Save();
                     }
                     catch { }
                 }
-                LinguaCorrente = s2;
+                LinguaCorrente = lingua;
             }
             catch
             {

@@ -130,7 +130,7 @@ namespace CodecInstaller
 
 
 			IFilterMapper2 pMapper = null;
-			Int32 num;
+			Int32 hr;
 			try
 			{
 				pMapper = (IFilterMapper2)new FilterMapper2();
@@ -146,7 +146,7 @@ namespace CodecInstaller
 			}
 			// The type array holds major/subtype pairs, so the pair count is half its length; for
 			// the 'o' group 14 entries give 7 pairs, and Guid.Empty leaves the subtype open.
-			num = pMapper.EnumMatchingFilters(out IEnumMoniker pEnum, 0, false, (Merit)minimumFilterMerit, inputPinRequired, guide.Length / 2, guide, null, null,
+			hr = pMapper.EnumMatchingFilters(out IEnumMoniker pEnum, 0, false, (Merit)minimumFilterMerit, inputPinRequired, guide.Length / 2, guide, null, null,
 				false, outputPinRequired, 0, null, null, null);
 			var errors = new List<string>();
 			IMoniker[] pMoniker = new IMoniker[1];
@@ -171,7 +171,7 @@ namespace CodecInstaller
 					break;
 				}
 
-				Guid clsidPropertyBag = new Guid("56a86895-0ad4-11ce-b03a-0020af0ba770");
+				Guid iidBaseFilter = new Guid("56a86895-0ad4-11ce-b03a-0020af0ba770");
 
 				// How many did we get?
 				for (Int32 i = 0; i < 1; i++)
@@ -195,19 +195,19 @@ namespace CodecInstaller
 					{
 						continue;
 					}
-					object pBagObj = null;
+					object pFilterObj = null;
 					try
 					{
 						try
 						{
-							num = UnsafeNativeMethods.BindMoniker(pMoniker[i], 0u, ref clsidPropertyBag, out pBagObj);
-							if (num != 0)
+							hr = UnsafeNativeMethods.BindMoniker(pMoniker[i], 0u, ref iidBaseFilter, out pFilterObj);
+							if (hr != 0)
 							{
 								// This one result code is skipped without being recorded; any
 								// other failure is added to the error list.
-								if (num != -2147220876)
+								if (hr != -2147220876)
 								{
-									errors.Add(DsError.GetErrorText(num));
+									errors.Add(DsError.GetErrorText(hr));
 								}
 								continue;
 							}
@@ -220,7 +220,7 @@ namespace CodecInstaller
 						IPersist pPersist;
 						try
 						{
-							pPersist = (IPersist)pBagObj;
+							pPersist = (IPersist)pFilterObj;
 						}
 						catch (InvalidCastException)
 						{
@@ -262,8 +262,8 @@ namespace CodecInstaller
 
 							// Get the friendly name
 							object oPropName;
-							num = pBagCat.Read("FriendlyName", out oPropName, pErrorLog);
-							if (num == 0)
+							hr = pBagCat.Read("FriendlyName", out oPropName, pErrorLog);
+							if (hr == 0)
 							{
 								codec.Descrizione = oPropName as string;
 							}
@@ -324,13 +324,13 @@ namespace CodecInstaller
 					}
 					finally
 					{
-						if (pBagObj != null)
+						if (pFilterObj != null)
 						{
-							if (Marshal.IsComObject(pBagObj))
+							if (Marshal.IsComObject(pFilterObj))
 							{
-								Marshal.ReleaseComObject(pBagObj);
+								Marshal.ReleaseComObject(pFilterObj);
 							}
-							pBagObj = null;
+							pFilterObj = null;
 						}
 						// The bag and moniker are released here, so a continue from inside the try
 						// releases them too.
@@ -358,7 +358,7 @@ namespace CodecInstaller
 				{
 					Marshal.ReleaseComObject(pMapper);
 				}
-				num = pEnum == null ? 0 : Marshal.ReleaseComObject(pEnum);
+				hr = pEnum == null ? 0 : Marshal.ReleaseComObject(pEnum);
 			}
 			catch
 			{
