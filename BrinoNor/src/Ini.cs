@@ -145,7 +145,7 @@ namespace BrinoNor
 			// Write rereads the current file instead of rebuilding it from memory, so comment
 			// lines and the existing order of sections and keys are kept.
 			FileStream fw = new FileStream(filename, FileMode.OpenOrCreate,FileAccess.Read, FileShare.Read);
-			StreamReader sw = new StreamReader(fw);
+			StreamReader sr = new StreamReader(fw);
 			StringBuilder sb = new StringBuilder( (int) fw.Length);
 			
 			
@@ -155,7 +155,7 @@ namespace BrinoNor
 			string line;
 			Sezione currentSection = null; 
 
-			while ((line = sw.ReadLine()) != null) {
+			while ((line = sr.ReadLine()) != null) {
 				// Comments and blank lines, which the constructor skips, are copied as they are;
 				// every other line is handled once, as a header or a key.
 				if ((line.StartsWith("#")) || (line.Trim().Length == 0)) {
@@ -207,7 +207,7 @@ namespace BrinoNor
 				}
 			}
 			
-			sw.Close();
+			sr.Close();
 			fw.Close();
 			// The file is truncated only after it has been fully read and closed, since reading
 			// and writing the same file at once would lose content.
